@@ -6,6 +6,7 @@ namespace PropertiesManager
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
+    using System.Windows.Controls.Primitives;
     using System.Windows.Input;
     using System.IO;
 
@@ -65,6 +66,19 @@ namespace PropertiesManager
         /// setSourceType.
         /// </summary>
         private int typeIndex;
+
+        /// <summary>
+        /// Source types as saved in a template: STATIC is a typed list ("List"), LINKED a text
+        /// file ("Text", or "Excel" under parents), MIXED an Excel range. EXTERNAL is the list
+        /// group's only source, Excel.
+        /// </summary>
+        public static class SourceType
+        {
+            public const int STATIC = 0;
+            public const int LINKED = 1;
+            public const int MIXED = 2;
+            public const int EXTERNAL = 0;
+        }
 
         public ListControl(ComboBox listBox):
             base(Application.Current.Windows[0].FindResource("defaultListName").ToString(), listBox, true)

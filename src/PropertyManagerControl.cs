@@ -1586,14 +1586,14 @@ namespace PropertiesManager
             // Do not load drawing properties for assemblies or User Defined Drawing Properties for Drawings
             if ((Application.Current.Windows[0] as Window1).getPaneType() != 2 /*Assembly*/)
             {
-                for (int i = 0; i < GlobalData.valueListTranslated.Length; i++)
+                for (int i = 0; i < GlobalData.valueListTranslated.Count; i++)
                 {
                     // Each entry is wrapped in brackets, so Name becomes [Name].
                     ret.Items.Add("[" + GlobalData.valueListTranslated[i] + "]");
                 }
             }
 
-            for (int i = 0; i < GlobalData.sysPropsValueListTranslated.Length; i++)
+            for (int i = 0; i < GlobalData.sysPropsValueListTranslated.Count; i++)
             {
                 ret.Items.Add("[" + GlobalData.sysPropsValueListTranslated[i] + "]");
             }

@@ -26,6 +26,16 @@ namespace PropertiesManager
                                        Application.Current.Windows[0].FindResource("textboxTypeYN").ToString()};
         private ComboBox typeBox = new ComboBox();
 
+        /// <summary>
+        /// Mode values for setMode.
+        /// </summary>
+        public static class TextBoxType
+        {
+            public const int TEXT = 0;
+            public const int DATE = 1;
+            public const int YES_NO = 2;
+        }
+
         public TextBoxControl(TextBox textBox) : base(Application.Current.Windows[0].FindResource("defaultTextboxName").ToString(), textBox, false)
         {
             TextBox control = this.control as TextBox;

@@ -19,6 +19,10 @@ namespace PropertiesManager {
     public partial class Window1 : Window {
 
         public delegate void duplicateErrorDelegate(string name);
+        /// <summary>
+        /// List source types, in the order of ListControl's type box.
+        /// </summary>
+        public enum defaultComboBoxValue { LIST, TEXTFILE, EXCEL };
         public static Microsoft.Office.Interop.Excel.Application globalExcelApp = null;
         private static bool isOfficeInstalled = false;
         private static readonly object lockObj = new object();
@@ -593,7 +597,7 @@ namespace PropertiesManager {
                 {
                     Panel dropTarget = null;
                     // The pane itself can never be dragged into a group box.
-                    if (selectedControl.getControlType() == PropertyManagerControl.ControlType.PropertyManager)
+                    if (selectedControl.getControlType() == PropertyManagerControl.ControlType.Pane)
                         return;
                     if(this.selectedControl.isGroupControl())
                     {
@@ -802,7 +806,7 @@ namespace PropertiesManager {
                         }                        
                     }
                 }
-                else if (this.selectedControl.getControlType() != PropertyManagerControl.ControlType.PropertyManager
+                else if (this.selectedControl.getControlType() != PropertyManagerControl.ControlType.Pane
                             && !(this.selectedControl.isGroupControl()))
                 {
                     isValidOperation = false;
@@ -1451,16 +1455,16 @@ namespace PropertiesManager {
                 switch (ext)
                 {
                     case ".prtprp":
-                        this.pane.setPaneType(PropertyManagerPaneControl.PaneType.Part);
+                        this.pane.setPaneType((int)PropertyManagerPaneControl.PaneType.Part);
                         break;
                     case ".asmprp":
-                        this.pane.setPaneType(PropertyManagerPaneControl.PaneType.Assembly);
+                        this.pane.setPaneType((int)PropertyManagerPaneControl.PaneType.Assembly);
                         break;
                     case ".drwprp":
-                        this.pane.setPaneType(PropertyManagerPaneControl.PaneType.Drawing);
+                        this.pane.setPaneType((int)PropertyManagerPaneControl.PaneType.Drawing);
                         break;
                     case ".wldprp":
-                        this.pane.setPaneType(PropertyManagerPaneControl.PaneType.Weldment);
+                        this.pane.setPaneType((int)PropertyManagerPaneControl.PaneType.Weldment);
                         break;
                 }
 

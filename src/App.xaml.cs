@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PropertiesManager
+{
+    public partial class App : Application
+    {
+    }
+}
