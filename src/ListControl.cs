@@ -490,7 +490,8 @@ namespace PropertiesManager
 
             else if (e.Key == Key.Delete)
             {
-                if (thisBox.Text.Length < 1)
+                // Like Backspace, Delete removes boxes only in the flat list.
+                if (thisBox.Text.Length < 1 && (!validParentExists || !isParentGridNeeded() || null == parentAndCurrentValuesGrid))
                 {
                     int currpos = valuesBox.Children.IndexOf(thisBox);
                     valuesBox.Children.Remove(thisBox);
@@ -1141,6 +1142,12 @@ namespace PropertiesManager
                         typeBox.Items.RemoveAt((int)Window1.defaultComboBoxValue.TEXTFILE);
                     }
                 }
+                // Adding or removing the entry moves the selection without a SelectionChanged, so
+                // the source type is taken from it again.
+                if (typeBox.SelectedIndex != -1)
+                {
+                    typeIndex = typeBox.SelectedIndex;
+                }
                 updatePanels();
             }
             return true;
@@ -1174,6 +1181,7 @@ namespace PropertiesManager
 
                 if (null != mapDataCopy)
                 {
+                    bool excelDetailAdded = false;
                     foreach(var titlestr in colTitleToUniqueStringList)
                     {
                         ParentItemData parentItemDataForKey = null;
@@ -1194,20 +1202,24 @@ namespace PropertiesManager
                                     if (!string.IsNullOrEmpty(parentItemDataForKey.rangeAndSheetIndexPair.Key))
                                     {
                                         // Stored as "Sheet<index>(<range>)", for example
-                                        // "Sheet2(A1:A5)". The read below parses the index back
-                                        // out of this form.
+                                        // "Sheet2(A1:A5)". The read after the loop parses the
+                                        // index back out of this form.
                                         string excelDetail = "Sheet" + parentItemDataForKey.rangeAndSheetIndexPair.Value.ToString() + "(" + parentItemDataForKey.rangeAndSheetIndexPair.Key + ")";
                                         processAddingValueInTextBox(titlestr.Item1, excelDetail);
-                                        // Reading mode makes the read parse the "Sheet<n>" form
-                                        // and show sheet names. It is switched off straight after,
-                                        // so later user edits are parsed as names.
-                                        SetReading(true);
-                                        fillItemStrHashForGroupControl();
-                                        SetReading(false);
+                                        excelDetailAdded = true;
                                     }
                                 }
                             }
                         }
+                    }
+                    // One read once every box holds the "Sheet<n>" form. Reading mode makes it
+                    // parse that form and show sheet names. It is switched off straight after,
+                    // so later user edits are parsed as names.
+                    if (excelDetailAdded)
+                    {
+                        SetReading(true);
+                        fillItemStrHashForGroupControl();
+                        SetReading(false);
                     }
                 }
             }

@@ -543,9 +543,10 @@ namespace PropertiesManager
                                                 if (isNested)
                                                 {
                                                     dataElement.AppendChild(parentElement);
-                                                    List<PropertyManagerControl> newParentList = new List<PropertyManagerControl>(parentList);
-                                                    // A copy is passed because the root call of
-                                                    // addSubDataElements removes items from its list.
+                                                    List<PropertyManagerControl> newParentList = parentList.FindAll(parentControl => parentControl != null);
+                                                    // A copy without the null (None) rows is passed,
+                                                    // because the root call of addSubDataElements
+                                                    // removes items from its list and stops at a null.
                                                     addSubDataElements(docXML, dataElement, null, null, innerControl, newParentList, true);
                                                 }
 

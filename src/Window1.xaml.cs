@@ -186,6 +186,7 @@ namespace PropertiesManager {
                 Tools.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(exitSelect), true);
                 ControlPanel.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(exitSelect), true);
                 Properties.Children.Clear();
+                fullControlSelection(true);
 
                 pane = new PropertyManagerPaneControl(this.formSelectionPanel);
                 propertyPreview.AddHandler(UIElement.PreviewMouseDownEvent, new MouseButtonEventHandler(selectObject), true);
@@ -417,13 +418,17 @@ namespace PropertiesManager {
                     DataObject dragData = new DataObject();
                     dragData.SetData(DataFormats.Serializable, dropElement);
                     DragDrop.DoDragDrop(felt, dragData, DragDropEffects.Copy);
+                    // Still new: no drop placed it, so it is taken out again.
+                    if (this.isNew) {
+                        discardNewControl();
+                    }
                 }
             }
 
-            // A list group is filled right away with three list controls appended in order. Each
-            // one is selected and flagged new before its drop, because dropControl only acts on a
-            // new, selected control.
-            if (senderName.CompareTo("bListGroup") == 0) {
+            // A list group that was placed is filled right away with three list controls appended
+            // in order. Each one is selected and flagged new before its drop, because dropControl
+            // only acts on a new, selected control.
+            if (senderName.CompareTo("bListGroup") == 0 && this.controls.ContainsKey(this.newControl.getElementGrid())) {
                 Expander expander = felt as Expander;
 
                 if(expander != null)
@@ -493,8 +498,9 @@ namespace PropertiesManager {
                     XmlReader reader = XmlReader.Create(new StringReader(s));
                     UIElement element = XamlReader.Load(reader) as UIElement;
 
-                    //We needed to keep group boxes from being added to each other
-                    if ((sender as UIElement) != this.selectedControl.getUIElement()) {
+                    //We needed to keep group boxes from being added to each other. A new group
+                    //box dropped on its own preview still goes through.
+                    if (this.isNew || (sender as UIElement) != this.selectedControl.getUIElement()) {
                         Panel parent = null;
                         if (element is Expander) {
                             parent = this.propertyPreview;
@@ -645,11 +651,12 @@ namespace PropertiesManager {
                     }
                     if (previewControl == null || this.previewControl.getElementGrid().Parent != dropTarget)
                     {
-                        // When moving downward past more than one slot, the index is taken from
-                        // the current ghost position instead.
-                        if (insertIndex > index && (insertIndex - index) > 1)
+                        // A control already in this panel and moved down past more than one
+                        // slot goes one index higher, its slot once it is taken out. A control
+                        // not yet in the panel goes straight to the insertion index.
+                        if (index >= 0 && (insertIndex - index) > 1)
                             {
-                                insertIndex = this.previewInsertIndex + 1;
+                                insertIndex = insertIndex - 1;
                             }
                             addPreview(dropTarget, insertIndex);
                     }
@@ -819,6 +826,7 @@ namespace PropertiesManager {
                     p.X = this.Left + dropPosition.X;
                     p.Y = this.Top + dropPosition.Y;
                     PMMessageBox.Show(errorMessage, p);
+                    discardNewControl();
                 }
                 else
                 { 
@@ -893,6 +901,18 @@ namespace PropertiesManager {
         }
 
         /// <summary>
+        /// Takes a new control that was refused or not dropped out of the panel its preview put it
+        /// in, and out of the registry.
+        /// </summary>
+        private void discardNewControl() {
+            Grid elementGrid = this.newControl.getElementGrid();
+            if (elementGrid.Parent != null) {
+                (elementGrid.Parent as Panel).Children.Remove(elementGrid);
+            }
+            controls.Remove(elementGrid);
+        }
+
+        /// <summary>
         /// Gives the control a name that no other control uses.
         /// </summary>
         /// <param name="control"> </param>
@@ -964,13 +984,13 @@ namespace PropertiesManager {
                         propertyManagerControl = new GroupBoxControl(new System.Windows.Controls.Expander());
                         break;
                 }
-                // When a container is given, only text, list, radio and checkbox controls are
-                // added to it here. Number controls are placed in its panel by the caller without
-                // being added as children.
+                // When a container is given, text, list, radio, checkbox and number controls are
+                // added to it here as children. The caller places them in its panel.
                 if(grpBoxControl != null)
                 {
                     if((felt.GetType().ToString() == "System.Windows.Controls.TextBox") || (felt.GetType().ToString() == "System.Windows.Controls.ComboBox")
-                        || (felt.GetType().ToString() == "System.Windows.Controls.RadioButton") || (felt.GetType().ToString() == "System.Windows.Controls.CheckBox") )
+                        || (felt.GetType().ToString() == "System.Windows.Controls.RadioButton") || (felt.GetType().ToString() == "System.Windows.Controls.CheckBox")
+                        || (felt.GetType().ToString() == "System.Windows.Controls.Grid") )
                     {
                         propertyManagerControl.setContainerControl(grpBoxControl);
                         grpBoxControl.addChild(propertyManagerControl);
@@ -1223,6 +1243,22 @@ namespace PropertiesManager {
                         if ((pmControl is ListControl) && (e.OriginalSource is TextBox))
                             return;
                         DragDrop.DoDragDrop(elementGrid, dragData, System.Windows.DragDropEffects.Move);
+                        // The drag preview has moved the grid. A control that is not a group box
+                        // becomes the child of the group whose panel now holds it, at its index there.
+                        this.saveUpToDate = false;
+                        Panel movedToPanel = elementGrid.Parent as Panel;
+                        PropertyManagerControl movedToGroup = null;
+                        string errorMessage;
+                        if (!pmControl.isGroupControl() && movedToPanel != null) {
+                            isDraggedElementValidForListGroup(movedToPanel, out movedToGroup, out errorMessage);
+                        }
+                        if (movedToGroup != null) {
+                            if (pmControl.getContainerControl() != null) {
+                                pmControl.getContainerControl().removeChild(pmControl);
+                            }
+                            pmControl.setContainerControl(movedToGroup as GroupBoxControl);
+                            (movedToGroup as GroupBoxControl).insertChild(pmControl, movedToPanel.Children.IndexOf(elementGrid));
+                        }
                     } catch (Exception er) {
                         er.Message.ToString();
                         return;
@@ -1621,13 +1657,15 @@ namespace PropertiesManager {
 
                                                 if(childNode["Data"] != null && child != null)
                                                 {
-                                                    // Revert it back to Ext
-                                                    child.recreateThisControlPanelData(true , false);
-                                                    
+                                                    // The parent is chained first, as a drop does,
+                                                    // so the rebuilt data knows it has one.
                                                     if(prevChild != null)
                                                     {
                                                         child.addAllRecursiveParents(prevChild);                                                        
                                                     }                                                    
+                                                    // Revert it back to Ext
+                                                    child.recreateThisControlPanelData(true , false);
+                                                    
                                                     prevChild = child;
                                                     XmlElement childData = (childNode["Data"] as XmlElement);
                                                     
@@ -1833,15 +1871,21 @@ namespace PropertiesManager {
                                             break;
                                         case "Text":
                                             comboPMC.setSourceType(ListControl.SourceType.LINKED);
+                                            bool textPathSet = false;
                                             if(data.Attributes["Path"] != null)
                                             {
-                                                comboPMC.setExternalPath(data.Attributes["Path"].Value);
+                                                textPathSet = comboPMC.setExternalPath(data.Attributes["Path"].Value);
                                             }
 
                                             XmlNodeList textItemList = data.GetElementsByTagName("Item");
                                             comboPMC.initializeList(textItemList.Count);
                                             foreach (XmlNode itemNode in textItemList) {
                                                 comboPMC.addListItem(itemNode.InnerText);
+                                            }
+                                            // Save writes only the path, so the values come from the file.
+                                            if (textPathSet)
+                                            {
+                                                comboPMC.populateListFromFile();
                                             }
                                             break;
                                         default:
@@ -2086,12 +2130,12 @@ namespace PropertiesManager {
                     return;
                 }
                 saveTemplate.createTemplate(propertyPreview.Children, controls);
+                this.saveUpToDate = true;
             } else
                 //No file or file exists but with a different extension
             {
                 saveAsTemplate(sender, e);
             }
-            this.saveUpToDate = true;
             this.bSaveMore.IsChecked = false;
             this.bSaveList.UnselectAll();
         }
@@ -2148,8 +2192,8 @@ namespace PropertiesManager {
                 openedFilePath = sfd.FileName;
                 saveTemplate.setPath(sfd.FileName);
                 saveTemplate.createTemplate(this.propertyPreview.Children, this.controls);
+                this.saveUpToDate = true;
             }
-            this.saveUpToDate = true;
             this.bSaveMore.IsChecked = false;
             this.bSaveList.UnselectAll();
         }

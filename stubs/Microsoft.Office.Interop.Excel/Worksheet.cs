@@ -41,8 +41,8 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Excel's Value2 of one cell: a number as double (dates too, as OLE dates), text, a bool,
-        /// or null for a blank cell.
+        /// Excel's Value2 of one cell: a number as double (dates too, as OLE dates, and durations
+        /// as days), text, a bool, or null for a blank cell.
         /// </summary>
         internal object getValue(int row, int column)
         {
@@ -54,6 +54,10 @@ namespace Microsoft.Office.Interop.Excel
             if (value is DateTime)
             {
                 return ((DateTime)value).ToOADate();
+            }
+            if (value is TimeSpan)
+            {
+                return ((TimeSpan)value).TotalDays;
             }
             if (value == null || value is string || value is bool)
             {
