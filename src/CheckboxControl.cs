@@ -71,8 +71,7 @@ namespace PropertiesManager
 
         /// <summary>
         /// Runs whenever the default combo box selection changes. That includes the Items.Clear and
-        /// SelectedIndex = 0 calls inside createPropertiesGrid, so rebuilding the grid resets the
-        /// default to unchecked.
+        /// SelectedIndex calls inside createPropertiesGrid, which reselect the stored default.
         /// </summary>
         public void updateDefault(object sender, SelectionChangedEventArgs e)
         {
@@ -181,6 +180,8 @@ namespace PropertiesManager
         {
             middleGrid.Children.Clear();
             stateGrid.Children.Clear();
+            stateGrid.ColumnDefinitions.Clear();
+            stateGrid.RowDefinitions.Clear();
 
             base.createPropertiesGrid();
 
@@ -194,7 +195,7 @@ namespace PropertiesManager
             defaultValueBox.Items.Clear();
             defaultValueBox.Items.Add(new ItemData(0, Application.Current.Windows[0].FindResource("uncheckedText").ToString()));
             defaultValueBox.Items.Add(new ItemData(1, Application.Current.Windows[0].FindResource("checkedText").ToString()));
-            defaultValueBox.SelectedIndex = 0;
+            defaultValueBox.SelectedIndex = (defaultValue == true) ? 1 : 0;
             defaultValueBox.VerticalAlignment = VerticalAlignment.Top;
             defaultValueBox.Margin = new Thickness(defaultIndent, 8, 0, 0);
             // AddHandler is called on every rebuild without removing the earlier one, so
@@ -254,9 +255,9 @@ namespace PropertiesManager
                 new TextChangedEventHandler(this.updateStates));
             checkedText.Style = defaultTextBoxStyle;
             checkedText.Margin = new Thickness(0, 0.5, 0, 0);
-            // Assigning Text here raises TextChanged, so updateStates resets the stored checked
-            // value to the localized default each time the grid is rebuilt.
-            checkedText.Text = Application.Current.Windows[0].FindResource("checkedText").ToString();
+            // The stored checked value is kept on a rebuild; only the first build shows the
+            // localized default.
+            checkedText.Text = (checkedValue != null) ? checkedValue : Application.Current.Windows[0].FindResource("checkedText").ToString();
             Grid.SetRow(checkedText, 1);
             Grid.SetColumn(checkedText, 1);            
 
@@ -276,9 +277,8 @@ namespace PropertiesManager
                 new TextChangedEventHandler(this.updateStates));
             uncheckedText.Style = defaultTextBoxStyle;
             uncheckedText.Margin = new Thickness(0, 10, 0, 0);
-            // Same as above: rebuilding resets the stored unchecked value to its localized
-            // default.
-            uncheckedText.Text = Application.Current.Windows[0].FindResource("uncheckedText").ToString();
+            // Same as above for the unchecked value.
+            uncheckedText.Text = (uncheckedValue != null) ? uncheckedValue : Application.Current.Windows[0].FindResource("uncheckedText").ToString();
             Grid.SetRow(uncheckedText, 2);
             Grid.SetColumn(uncheckedText, 1);
             
@@ -359,7 +359,7 @@ namespace PropertiesManager
                     // and removeDependantByName all rebuild or parse that exact format.
                     currentSelectingBox.Items.Add(newDependant.getLabel() + " (" + newDependant.getName() + ")");
                     // Subscribing lets the lists react when the dependant is deleted or renamed.
-                    // This handler is not unsubscribed when the dependant is removed.
+                    // removeDependant unsubscribes it again.
                     newDependant.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(dependant_PropertyChanged);
                 }
                 else
@@ -386,6 +386,7 @@ namespace PropertiesManager
             }
 
             elementsList.Remove(removeDependant);
+            removeDependant.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(dependant_PropertyChanged);
             // The row is found by its text, so the label and name must match what they were when
             // the row was added, or the row stays in the box.
             currentSelectingBox.Items.Remove(removeDependant.getLabel() + " (" + removeDependant.getName() + ")");
@@ -406,8 +407,9 @@ namespace PropertiesManager
 
             PropertyManagerControl deletedDependant = null;
             //Get the name from the string "name (id)"
-            String name = dependant.Substring(dependant.IndexOf("(") + 1,
-                (dependant.LastIndexOf(")") - dependant.IndexOf("(")- 1));
+            // The name starts after the last " (", so a label such as "Width (mm)" is skipped.
+            String name = dependant.Substring(dependant.LastIndexOf(" (") + 2,
+                (dependant.LastIndexOf(")") - dependant.LastIndexOf(" (")- 2));
 
             // Only a match is recorded here. The removal happens after the loop, because removing
             // during foreach would invalidate the enumerator.

@@ -684,8 +684,10 @@ namespace PropertiesManager
         {
             if (null != workBook)
             {
-                // Lets "A1-A5" be entered as well as "A1:A5".
-                excelRange = excelRange.Replace("-", ":");
+                // Lets "A1-A5" be entered as well as "A1:A5". A sheet name before "(" keeps its
+                // dashes.
+                int rangeStart = excelRange.IndexOf("(") + 1;
+                excelRange = excelRange.Substring(0, rangeStart) + excelRange.Substring(rangeStart).Replace("-", ":");
                 textValue = excelRange.ToString();
 
                 string sheetName = string.Empty;
@@ -711,6 +713,8 @@ namespace PropertiesManager
                     int lastBracket = textValue.IndexOf(")");
                     if (firstBracket != -1 || lastBracket != -1)
                     {
+                        // A lone ")" leaves no sheet name: "A1:A5)" is range "A1:A5".
+                        firstBracket = Math.Max(firstBracket, 0);
                         sheetName = textValue.Substring(0, firstBracket);
                         textValue = textValue.Replace("(", "");
                         textValue = textValue.Replace(")", "");
@@ -744,7 +748,7 @@ namespace PropertiesManager
         /// <summary>
         /// Returns false only when an exception was caught and its message shown. It returns true,
         /// having read nothing, when there is no path, no range and no list, or a path not ending
-        /// in lower-case .xls or .xlsx. EndsWith here is case-sensitive.
+        /// in .xls or .xlsx, in any case.
         /// </summary>
         private bool readAndFillDataFromExcel(string excelRange, ComboBox comboToFill, bool readOnlyColumnNames = false, bool readUsedCellsInColumn = false,
             HashSet<string> strListToFill = null, List<KeyValuePair<string, ParentItemData>> listOfRangeAndStrHash = null)
@@ -753,7 +757,7 @@ namespace PropertiesManager
             {
                 if (null != listOfRangeAndStrHash || !string.IsNullOrEmpty(excelRange))
                 {
-                    if (externalPath.EndsWith(".xls") || externalPath.EndsWith(".xlsx"))
+                    if (externalPath.EndsWith(".xls", StringComparison.OrdinalIgnoreCase) || externalPath.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
                     {
                         try
                         {
@@ -929,7 +933,7 @@ namespace PropertiesManager
             if (null != externalPath)
             {
                 ComboBox thisCombo = control as ComboBox;
-                if (externalPath.EndsWith(".xls") || externalPath.EndsWith(".xlsx"))
+                if (externalPath.EndsWith(".xls", StringComparison.OrdinalIgnoreCase) || externalPath.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
                 {
                     // Without a range, a standalone Excel list keeps its items. With parents, only
                     // the parent map is refreshed.
@@ -950,7 +954,7 @@ namespace PropertiesManager
                 {
                     thisCombo.Items.Clear();
                     string allText = File.ReadAllText(externalPath);
-                    if (externalPath.EndsWith(".csv"))
+                    if (externalPath.EndsWith(".csv", StringComparison.OrdinalIgnoreCase))
                     {
                         // "a, b\nc,d\n" splits into "a", " b\nc" and "d\n", giving items "a", "b",
                         // "c", "d". Splitting stops at the first empty line piece.
@@ -995,7 +999,7 @@ namespace PropertiesManager
                         }
                     }
                     //for txt files, only carriage operation will be operated for items in the drop-down pick list.
-                    else if (externalPath.EndsWith(".txt"))
+                    else if (externalPath.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
                     {
                         // Every line becomes an item, blank lines included.
                         foreach (var dt in allText.Split('\n'))

@@ -180,7 +180,7 @@ namespace PropertiesManager
             bool isValid = false;
             if (this.externalPath != null)
             {
-                if (this.externalPath.EndsWith(".xls") || this.externalPath.EndsWith(".xlsx"))
+                if (this.externalPath.EndsWith(".xls", StringComparison.OrdinalIgnoreCase) || this.externalPath.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase))
                 {
 
                     //Open
@@ -188,8 +188,9 @@ namespace PropertiesManager
                     {
                         Workbook wb = Window1.getStoredExcelWorkbook(this.externalPath);
                         // A dash is accepted as a range separator, so "A1-B5" is stored and shown
-                        // as "A1:B5".
-                        this.rangeTextBox.Text = this.rangeTextBox.Text.Replace("-", ":");
+                        // as "A1:B5". A sheet name before "(" keeps its dashes.
+                        int indRange = this.rangeTextBox.Text.IndexOf("(") + 1;
+                        this.rangeTextBox.Text = this.rangeTextBox.Text.Substring(0, indRange) + this.rangeTextBox.Text.Substring(indRange).Replace("-", ":");
 
                         string rangeCommand = this.rangeTextBox.Text.ToString();
                         string tempSheetName = string.Empty;
@@ -213,6 +214,8 @@ namespace PropertiesManager
                             // for example: Sheet2(A1:B5)
                             if (indOpenParan != -1 || indCloseParan != -1)
                             {
+                                // A lone ")" leaves no sheet name: "A1:B5)" is range "A1:B5".
+                                indOpenParan = Math.Max(indOpenParan, 0);
                                 // The sheet name is everything before the first "(", e.g.
                                 // "Sheet2(A1:B5)" gives "Sheet2".
                                 tempSheetName = rangeCommand.Substring(0, indOpenParan);

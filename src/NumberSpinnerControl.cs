@@ -89,8 +89,8 @@ namespace PropertiesManager
             //Cursor position index
             int caret = this.defaultValueBox.CaretIndex;
 
-            // Cursor and shift keys go through unchanged so the caret and selection can move.
-            if (e.Key != Key.Left && e.Key != Key.Right && e.Key != Key.RightShift && e.Key != Key.LeftShift && e.Key != Key.End && e.Key != Key.Home) //Ignore character movements action
+            // Cursor, shift and Tab keys go through unchanged so the caret, selection and focus can move.
+            if (e.Key != Key.Left && e.Key != Key.Right && e.Key != Key.Up && e.Key != Key.Down && e.Key != Key.RightShift && e.Key != Key.LeftShift && e.Key != Key.End && e.Key != Key.Home && e.Key != Key.Tab) //Ignore character movements action
             {
                 //Clear the 0 when typing
                 if (newVal.Equals("0"))
@@ -99,8 +99,8 @@ namespace PropertiesManager
                     caret = 0;
                 }
 
-                // Key names are scanned for a digit, so D5 and NumPad5 both give '5'; names such
-                // as "Back" have no digit and are only marked handled.
+                // The names of the digit keys are scanned for a digit, so D5 and NumPad5 both give
+                // '5'; other keys, such as "Back" or "F5", are only marked handled.
                 string kv = e.Key.ToString();
                 int j = 0;
                 for (; j < kv.Length; j++)
@@ -108,7 +108,7 @@ namespace PropertiesManager
                     char key = kv[j];
 
                     //Only allow numbers
-                    if (!Char.IsNumber(key))
+                    if (!Char.IsNumber(key) || !((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)))
                     {
                         // Marking the key handled stops the text box from adding the raw key; this
                         // method writes the text itself.
@@ -130,10 +130,10 @@ namespace PropertiesManager
                     }
                 }
                 //Check minuses (only accept minus for first character)
-                if (e.Key == Key.Subtract)
+                if (e.Key == Key.Subtract && !newVal.StartsWith("-"))
                 {
-                    // Minus is put at the front wherever the caret is, so pressing it twice gives
-                    // "--" and the result is no longer a number.
+                    // Minus is put at the front wherever the caret is, once; a value that is
+                    // already negative keeps its one minus.
                     newVal = "-" + newVal;
                     caret++;
                 }
@@ -199,7 +199,7 @@ namespace PropertiesManager
             {
                 // Text that is not a whole number, such as a date picked from the combo box, is
                 // reset to "0" rather than stepped.
-                this.defaultValue = (long.Parse(this.defaultValue) + 1).ToString();
+                this.defaultValue = checked(long.Parse(this.defaultValue) + 1).ToString();
             }
             catch (FormatException)
             {
@@ -220,7 +220,7 @@ namespace PropertiesManager
             //Parse int: decrement or default out of range errors
             try
             {
-                this.defaultValue = (long.Parse(this.defaultValue) - 1).ToString();
+                this.defaultValue = checked(long.Parse(this.defaultValue) - 1).ToString();
             }
             catch (FormatException)
             {

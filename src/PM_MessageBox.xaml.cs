@@ -34,6 +34,8 @@ namespace PropertiesManager
             // Setting Visibility makes the window show without a blocking ShowDialog call, so Show
             // returns at once; the OK label is looked up from the first open window's resources.
             msgBox.okButton.Focus();
+            // Closing by the title bar clears the flag as well as the OK button does.
+            msgBox.Closed += delegate { IsOpen = false; };
         }
 
         public void closeBox(object sender, RoutedEventArgs e)

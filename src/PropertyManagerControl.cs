@@ -759,6 +759,7 @@ namespace PropertiesManager
             controlLabel.Content = "   " + propertyLabelText.Text;
             propertyLabelText.Style = defaultTextBoxStyle;
             propertiesHeader.Margin = new Thickness(0, 25, 0, 10);
+            propertyLabelText.RemoveHandler(TextBox.TextChangedEvent, new System.Windows.Controls.TextChangedEventHandler(this.updateLabel));
             propertyLabelText.AddHandler(TextBox.TextChangedEvent, new System.Windows.Controls.TextChangedEventHandler(this.updateLabel));
 
             Grid.SetColumn(propertiesHeader, 0);
@@ -894,6 +895,8 @@ namespace PropertiesManager
             propertyNameBox.Text = getName();
             propertyNameBox.IsTextSearchEnabled = false;
             propertyNameBox.Margin = new Thickness(defaultIndent, 0, 0, 0);
+            // The box outlives rebuilds, so its handler is removed before it is added again.
+            propertyNameBox.RemoveHandler(TextBox.TextChangedEvent, new System.Windows.Controls.TextChangedEventHandler(this.updateName));
             propertyNameBox.AddHandler(TextBox.TextChangedEvent, new System.Windows.Controls.TextChangedEventHandler(this.updateName));
             middleHeaderGrid.Children.Add(controlName);
             middleHeaderGrid.Children.Add(propertyNameBox);
@@ -1245,10 +1248,9 @@ namespace PropertiesManager
                 int partnersCount = parentCtrlsList.Count;
                 if (partnersCount > 0)
                 {
-                    // Parents must follow container order. Each later parent is compared only with
-                    // the position of the first parent found. With A at index 1 and B at index 3,
-                    // the parent list [B, A] is rejected. Entries with a negative index are
-                    // skipped.
+                    // Parents must follow container order. Each later parent is compared with the
+                    // position of the parent before it. With A at index 1 and B at index 3, the
+                    // parent list [B, A] is rejected. Entries with a negative index are skipped.
                     int preOrderIdx = -1;
                     for (int i = 0; i < partnersCount; i++)
                     {
@@ -1268,6 +1270,7 @@ namespace PropertiesManager
                                     comboBox.SelectedIndex = 0;
                                     return;
                                 }
+                                preOrderIdx = newIndex;
                             }
                         }
                     }
@@ -1493,13 +1496,20 @@ namespace PropertiesManager
                         if (value.ToLower().Contains(solidworksSubkey) && value.CompareTo(latestValue) > 0)
                         {
                             latestValue = value;
-                            extReferencesKey = master.OpenSubKey(latestValue).OpenSubKey(externalReferenceKey);
+                            RegistryKey subKey = master.OpenSubKey(latestValue);
+                            extReferencesKey = subKey.OpenSubKey(externalReferenceKey);
+                            subKey.Close();
                             if (extReferencesKey != null)
                             {
                                 break;
                             }
                         }
                     }
+                    master.Close();
+                }
+                if (versionKey != null)
+                {
+                    versionKey.Close();
                 }
 
                 if (extReferencesKey != null)
@@ -1513,10 +1523,6 @@ namespace PropertiesManager
                         defFilePath = folderValue.ToString() + @"\properties.txt";
                     }
                     extReferencesKey.Close();
-                    if (versionKey != null)
-                    {
-                        versionKey.Close();
-                    }
                 }
             }
             catch (Exception ex)

@@ -157,7 +157,7 @@ namespace PropertiesManager
 
             // With numberOfRadios of 4, radios 3 and 4 stay visible and 5 to 10 collapse.
             updateRadioQty(numberOfRadios);
-            qtyComboBox.SelectedIndex = 0;
+            qtyComboBox.SelectedIndex = numberOfRadios - 2;
         }
 
         private RadioItem getRadioItemFromLabel(TextBox labelTxtBox)
@@ -453,14 +453,14 @@ namespace PropertiesManager
             quantityLabel.Content = Application.Current.Windows[0].FindResource("quantityLabel").ToString(); 
             quantityLabel.Margin = new Thickness(0, 5, 0, 0);
 
-            // Items are added on every call to this method, so repeated calls leave repeated
-            // numbers in the box.
-            for (int i = 2; i <= maxNumRadioButtons; i++)
+            // The box keeps its items and handler across rebuilds, so both are added only once.
+            for (int i = qtyComboBox.Items.Count + 2; i <= maxNumRadioButtons; i++)
             {
                 qtyComboBox.Items.Add(i.ToString());
             }
             qtyComboBox.VerticalAlignment = VerticalAlignment.Top;
             qtyComboBox.Margin = new Thickness(defaultIndent, 8, 0, 0);
+            qtyComboBox.RemoveHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(updateQty));
             qtyComboBox.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(updateQty));
             qtyComboBox.Style = defaultComboBoxStyle;
 
@@ -474,6 +474,8 @@ namespace PropertiesManager
             ColumnDefinition column1 = new ColumnDefinition();
             ColumnDefinition column2 = new ColumnDefinition();
 
+            // Cleared first so a rebuild does not add more columns.
+            valuesGrid.ColumnDefinitions.Clear();
             valuesGrid.ColumnDefinitions.Add(column1);
             valuesGrid.ColumnDefinitions.Add(column2);
 
@@ -549,6 +551,7 @@ namespace PropertiesManager
                     currentSelectingBox.Items.Add(newDependant.getLabel() + " (" + newDependant.getName() + ")");
 
                     // Listens for a recently added control to change names (and all changes), updates visibility code upon name change
+                    // removeDependant unsubscribes it again.
                     newDependant.PropertyChanged += new PropertyChangedEventHandler(dependant_PropertyChanged);
                 }
                 else
@@ -568,6 +571,7 @@ namespace PropertiesManager
         public override void removeDependant(PropertyManagerControl removeDependant)
         {
             radioVisibleElements[currentVisibilityRadio].Remove(removeDependant);
+            removeDependant.PropertyChanged -= new PropertyChangedEventHandler(dependant_PropertyChanged);
 
             currentSelectingBox.Items.Remove(removeDependant.getLabel() + " (" + removeDependant.getName() + ")");
 
@@ -583,11 +587,11 @@ namespace PropertiesManager
             List<PropertyManagerControl> visibilityList = radioVisibleElements[currentVisibilityRadio];
 
             PropertyManagerControl dependantToRemove = null;
-            // The name is taken between the first "(" and the last ")", e.g. "Width (txt1)" gives
-            // "txt1", so names may contain parentheses.
+            // The name is taken between the last " (" and the last ")", e.g. "Width (mm) (txt1)"
+            // gives "txt1", so labels may contain parentheses.
             string dependantName = dependant.Substring(
-                dependant.IndexOf("(") + 1,
-                dependant.LastIndexOf(")") - dependant.IndexOf("(") - 1);
+                dependant.LastIndexOf(" (") + 2,
+                dependant.LastIndexOf(")") - dependant.LastIndexOf(" (") - 2);
 
             foreach (PropertyManagerControl entry in visibilityList)
             {

@@ -271,21 +271,23 @@ namespace PropertiesManager
 
         /// <summary>
         /// Rebuilds the template at the stored path from the top-level layout elements. Each Grid
-        /// must have an entry in controls, or the dictionary lookup throws. The file is first
-        /// written as a bare root element and reloaded, then overwritten in full by the final Save.
+        /// must have an entry in controls, or the dictionary lookup throws. A bare root element is
+        /// written in memory and loaded; the file is written only by the final Save, so a failure
+        /// before it leaves the previous file as it was.
         /// </summary>
         public void createTemplate(UIElementCollection templateElements, Dictionary<UIElement, PropertyManagerControl> controls)
         {
             XmlDocument docXML = new XmlDocument();
                        
-            XmlTextWriter xmlWrite = new XmlTextWriter(path, Encoding.UTF8);
+            MemoryStream rootStream = new MemoryStream();
+            XmlTextWriter xmlWrite = new XmlTextWriter(rootStream, Encoding.UTF8);
             xmlWrite.Formatting = Formatting.Indented;
             xmlWrite.WriteProcessingInstruction("xml", "version='1.0' encoding='UTF-8'");
             xmlWrite.WriteStartElement(rootElement);
             // Closing the writer completes the empty root element, so the Load on the next line
             // parses a valid document.
             xmlWrite.Close();
-            docXML.Load(path);
+            docXML.Load(new MemoryStream(rootStream.ToArray()));
             
             XmlElement versionNumber = docXML.CreateElement("AppVersion");
             // This format number is written into every template so that readers can recognise the
@@ -295,10 +297,6 @@ namespace PropertiesManager
 
             XmlElement cpSheet = docXML.CreateElement("CPSheet");
             docXML.DocumentElement.AppendChild(cpSheet);
-
-            // FileMode.Create truncates the file here. The document already sits in memory, so
-            // nothing in it is lost.
-            FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
 
             foreach (UIElement currElement in templateElements)
             {
@@ -666,6 +664,9 @@ namespace PropertiesManager
             // cpSheet is already attached, so appending it again leaves it as the last child.
             docXML.DocumentElement.AppendChild(cpSheet);
 
+            // FileMode.Create truncates the file here. The document already sits in memory, so
+            // nothing in it is lost.
+            FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
             docXML.Save(fs);
             fs.Close();
         }

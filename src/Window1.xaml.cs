@@ -102,7 +102,7 @@ namespace PropertiesManager {
             // Scans the per-user CAD registry subkeys and reads settings from every matching key
             // that sorts higher than the previous match. The values from the highest one, by
             // ordinal string order, are the ones that stay. Any registry failure is ignored and
-            // leaves the defaults in place.
+            // leaves the defaults in place; the save folder fallback below runs either way.
             try {
                 RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(solidWorksSubkey);
                 string[] subkeys = parentKey.GetSubKeyNames();
@@ -136,16 +136,16 @@ namespace PropertiesManager {
                         }
                     }
                 }
-                // Falls back to the user's documents folder when no template folder is configured.
-                if (String.IsNullOrEmpty(defaultSavePath)) {
-                    defaultSavePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                }
-                // A trailing backslash is required because saveAsTemplate joins this path directly
-                // with a file name.
-                if (!defaultSavePath.EndsWith("\\")) {
-                    defaultSavePath += @"\";
-                }
             } catch (Exception) { }
+            // Falls back to the user's documents folder when no template folder is configured.
+            if (String.IsNullOrEmpty(defaultSavePath)) {
+                defaultSavePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            }
+            // A trailing backslash is required because saveAsTemplate joins this path directly
+            // with a file name.
+            if (!defaultSavePath.EndsWith("\\")) {
+                defaultSavePath += @"\";
+            }
 
             // InitLang must run before InitializeComponent, and after the registry read, so that
             // useEnglish is known and the language dictionary is merged before any FindResource
@@ -182,13 +182,18 @@ namespace PropertiesManager {
                     }
                 }
                 // Registered with handledEventsToo so a click on the tools or property panel can
-                // end visibility selection even when a child control has handled the click.
+                // end visibility selection even when a child control has handled the click. The
+                // panels outlive New and Open, so each handler is removed before it is added.
+                Tools.RemoveHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(exitSelect));
+                ControlPanel.RemoveHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(exitSelect));
                 Tools.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(exitSelect), true);
                 ControlPanel.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(exitSelect), true);
                 Properties.Children.Clear();
                 fullControlSelection(true);
 
                 pane = new PropertyManagerPaneControl(this.formSelectionPanel);
+                propertyPreview.RemoveHandler(UIElement.PreviewMouseDownEvent, new MouseButtonEventHandler(selectObject));
+                propertyPreview.RemoveHandler(UIElement.PreviewDragOverEvent, new DragEventHandler(panePreview));
                 propertyPreview.AddHandler(UIElement.PreviewMouseDownEvent, new MouseButtonEventHandler(selectObject), true);
                 propertyPreview.AddHandler(UIElement.PreviewDragOverEvent, new DragEventHandler(panePreview));
                 pane.PropertyChanged +=new PropertyChangedEventHandler(control_PropertyChanged);
