@@ -243,7 +243,7 @@ namespace PropertiesManager
                     // Also requires the group range to have a colon, as in "A1:D20". This is the
                     // source type under which recreateThisControlPanelData fills typeBox with
                     // column letters.
-                    if (grpCtrl.getSourceType() == 0)
+                    if (grpCtrl.getSourceType() == SourceType.EXTERNAL)
                     {
                         string parentRange = grpCtrl.getRange();
                         string[] result = parentRange.Split(':');
@@ -1094,7 +1094,7 @@ namespace PropertiesManager
                         // by createPropertiesGrid run on this change too.
                         typeBox.SelectedIndex = -1;
 
-                        if (grpCtrl.getSourceType() == 0)
+                        if (grpCtrl.getSourceType() == SourceType.EXTERNAL)
                         {
                             typeLabel.Content = "Column: ";
                             

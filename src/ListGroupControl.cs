@@ -126,7 +126,7 @@ namespace PropertiesManager
         public void setSourceType(int newTypeIndex)
         {
             this.typeIndex = newTypeIndex;
-            if(this.typeIndex == 0)
+            if(this.typeIndex == ListControl.SourceType.EXTERNAL)
             {
                 //Show Excel specific options when currently in Excel mode
                 this.excelPanel.Visibility = Visibility.Visible;
@@ -151,7 +151,7 @@ namespace PropertiesManager
         {
             OpenFileDialog fileDialog = new OpenFileDialog();
             //Excel file type specific options
-            if(this.typeIndex == 0)
+            if(this.typeIndex == ListControl.SourceType.EXTERNAL)
             {
                 fileDialog.Filter = Application.Current.Windows[0].FindResource("excelFileFilterText").ToString() + " (*.xls;*.xlsx)|*.xls;*.xlsx;";
                 fileDialog.Title = Application.Current.Windows[0].FindResource("excelOpenTitle").ToString();

@@ -1589,8 +1589,8 @@ namespace PropertiesManager
         public ComboBox getValueListControl()
         {
             ComboBox ret = new ComboBox();
-            // Do not load drawing properties for assemblies or User Defined Drawing Properties for Drawings
-            if ((Application.Current.Windows[0] as Window1).getPaneType() != 2 /*Assembly*/)
+            // Drawings are offered only the system properties, not the model values such as mass.
+            if ((Application.Current.Windows[0] as Window1).getPaneType() != (int)PropertyManagerPaneControl.PaneType.Drawing)
             {
                 for (int i = 0; i < GlobalData.valueListTranslated.Count; i++)
                 {

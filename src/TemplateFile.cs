@@ -137,9 +137,9 @@ namespace PropertiesManager
                                     string subKey = uniqueKey + "_" + parentValue;
                                     
                                     ListControl listControl = curControl as ListControl;
-                                    // Source type 1 stores a spreadsheet range per key instead of
+                                    // A LINKED source stores a spreadsheet range per key instead of
                                     // a list of items.
-                                    if(listControl != null && listControl.getSourceType() == 1)
+                                    if(listControl != null && listControl.getSourceType() == ListControl.SourceType.LINKED)
                                     {
                                         KeyValuePair<string, int> rangePair = curControl.getRangeAndSheetIndexPairFromUniqueKey(subKey);
                                         XmlAttribute range = templateXML.CreateAttribute("Range");
@@ -220,7 +220,7 @@ namespace PropertiesManager
                                 subData.AppendChild(subDataParent);
 
                                 ListControl listControl = curControl as ListControl;
-                                if (listControl != null && listControl.getSourceType() == 1)
+                                if (listControl != null && listControl.getSourceType() == ListControl.SourceType.LINKED)
                                 {
                                     // At the root the key is just the parent value, with no
                                     // prefix.
@@ -317,9 +317,9 @@ namespace PropertiesManager
                             groupElement = docXML.CreateElement("ListGroup");
                             XmlAttribute sourceTypeAttribute = docXML.CreateAttribute("SourceType");
                             XmlAttribute externalPathAttribute = docXML.CreateAttribute("Path");
-                            // Only source type 0 gets the spreadsheet range and sheet index. Any
-                            // other type writes empty SourceType and Path values.
-                            if (listGroup.getSourceType() == 0)
+                            // Only the EXTERNAL source gets the spreadsheet range and sheet index.
+                            // Any other type writes empty SourceType and Path values.
+                            if (listGroup.getSourceType() == ListControl.SourceType.EXTERNAL)
                             {
                                 sourceTypeAttribute.Value = "Excel";
                                 externalPathAttribute.Value = listGroup.getExternalPath();
@@ -416,13 +416,13 @@ namespace PropertiesManager
                                                 switch (textBoxControl.getMode())
                                                 {
                                                     
-                                                    case 0:
+                                                    case TextBoxControl.TextBoxType.TEXT:
                                                         innerModeAttribute.Value = "Text";
                                                         break;
-                                                    case 1:
+                                                    case TextBoxControl.TextBoxType.DATE:
                                                         innerModeAttribute.Value = "Date";
                                                         break;
-                                                    case 2:
+                                                    case TextBoxControl.TextBoxType.YES_NO:
                                                         innerModeAttribute.Value = "Yes/No";
                                                         break;
                                                 }
@@ -501,7 +501,7 @@ namespace PropertiesManager
                                             // the group itself.
                                             if (listGroup != null)
                                             {
-                                                if (listControl.getSourceType() == 0)
+                                                if (listControl.getSourceType() == ListControl.SourceType.EXTERNAL)
                                                 {
                                                     XmlAttribute columnAttrib = docXML.CreateAttribute("Column");
                                                     columnAttrib.Value = listControl.getColumnName();
@@ -550,7 +550,7 @@ namespace PropertiesManager
 
                                                 switch (listControl.getSourceType())
                                                 {
-                                                    case 0:
+                                                    case ListControl.SourceType.STATIC:
                                                         // Nested lists get their items from the SubData
                                                         // elements, so the flat Item list is written only
                                                         // when there are no parents.
@@ -569,8 +569,8 @@ namespace PropertiesManager
                                                         sourceTypeAttrib.Value = "List";
                                                         path.Value = "";
                                                         break;
-                                                    case 1:
-                                                        // Source type 1 is labelled "Text" when the list
+                                                    case ListControl.SourceType.LINKED:
+                                                        // A LINKED source is labelled "Text" when the list
                                                         // stands alone and "Excel" when it depends on
                                                         // parents. In both cases it keeps the external path.
                                                         if (!isNested)
@@ -583,7 +583,7 @@ namespace PropertiesManager
                                                         }
                                                         path.Value = listControl.getExternalPath();
                                                         break;
-                                                    case 2:
+                                                    case ListControl.SourceType.MIXED:
                                                         sourceTypeAttrib.Value = "Excel";
                                                         path.Value = listControl.getExternalPath();
 

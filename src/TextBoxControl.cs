@@ -81,7 +81,7 @@ namespace PropertiesManager
         /// </summary>
         public void yesNoTyping(object sender, KeyEventArgs e)
         {
-            if (modeIndex == 2)
+            if (modeIndex == TextBoxType.YES_NO)
             {
                 if (e.Key == Key.Y)
                 {
@@ -133,14 +133,14 @@ namespace PropertiesManager
             typeBox.SelectedIndex = modeIndex;
             switch (modeIndex)
             {
-                case 0:
+                case TextBoxType.TEXT:
                     if (valueListEnabled)
                     {
                         defaultValueBox.Style = defaultComboBoxStyle;
                         
                     }
                     break;
-                case 1:
+                case TextBoxType.DATE:
                     // Date mode cannot keep a property reference, so a picked entry is dropped.
                     if(defaultValueBox.SelectedIndex >= 0)
                     {
@@ -155,7 +155,7 @@ namespace PropertiesManager
                         defaultValueBox.Text = "";
                     }
                     break;
-                case 2:
+                case TextBoxType.YES_NO:
                     defaultValueBox.Style = defaultDateTextBoxStyle;
                     setYesNoDefualt();
                     break;
@@ -170,7 +170,7 @@ namespace PropertiesManager
 
         public void enableValueDropDown()
         {
-            if (getMode() == 0)
+            if (getMode() == TextBoxType.TEXT)
             {
                 defaultValueBox.Style = defaultComboBoxStyle;
             }                
