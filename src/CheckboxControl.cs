@@ -79,7 +79,7 @@ namespace PropertiesManager
             // null SelectedItem.
             if(defaultValueBox.SelectedIndex != -1)
             {
-                setDefault((((ItemData)defaultValueBox.SelectedItem).ItemId == 1) ? true : false);
+                setDefault(((ItemData)defaultValueBox.SelectedItem).ItemId == 1);
             }
 
             // The container is refreshed even when the selection is empty, so its combo boxes

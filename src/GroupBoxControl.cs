@@ -28,8 +28,7 @@ namespace PropertiesManager
         public GroupBoxControl(Expander groupBox, string name = null)
             : base((string.IsNullOrEmpty(name)) ? Application.Current.Windows[0].FindResource("defaultGroupboxName").ToString() : name , groupBox, false)
         {
-            Style s = (Style)resourceDictionary["TaskPane_ExpanderStyle"];
-            groupBox.Style = s;
+            groupBox.Style = (Style)resourceDictionary["TaskPane_ExpanderStyle"];
 
             //Groupbox will start expanded
             groupBox.Header = getLabel(); //The header of the expander will bind the to same textblock that's being modified in the full properties grid

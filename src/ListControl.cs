@@ -361,7 +361,7 @@ namespace PropertiesManager
             {
                 int modulo = (dividend - 1) % 26;
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
             return columnName;
         }
@@ -688,7 +688,7 @@ namespace PropertiesManager
                 // dashes.
                 int rangeStart = excelRange.IndexOf("(") + 1;
                 excelRange = excelRange.Substring(0, rangeStart) + excelRange.Substring(rangeStart).Replace("-", ":");
-                textValue = excelRange.ToString();
+                textValue = excelRange;
 
                 string sheetName = string.Empty;
                 if (IsReading())
@@ -771,7 +771,7 @@ namespace PropertiesManager
                             {
                                 foreach(var parentData in listOfRangeAndStrHash)
                                 {
-                                    string srcRangeAndStrHash = string.Copy(parentData.Key);
+                                    string srcRangeAndStrHash = parentData.Key;
                                     string textValue = string.Empty;
                                     if (IsReading())
                                     {
@@ -989,11 +989,11 @@ namespace PropertiesManager
                             {
                                 // Only CSV text with no comma reaches here. It stops at the first
                                 // line that is exactly empty.
-                                if (dt.ToString() == "")
+                                if (dt == "")
                                     break;
                                 if (null != dt)
                                 {
-                                    thisCombo.Items.Add(dt.ToString().Trim());
+                                    thisCombo.Items.Add(dt.Trim());
                                 }
                             }
                         }
@@ -1006,7 +1006,7 @@ namespace PropertiesManager
                         {
                             if (null != dt)
                             {
-                                thisCombo.Items.Add(dt.ToString().Trim());
+                                thisCombo.Items.Add(dt.Trim());
                             }
                         }
                     }
@@ -1370,7 +1370,6 @@ namespace PropertiesManager
             }
             else
             {
-                cellValues = new object[numberOfRows, numberOfColumns];
                 excel_cells = excel_cells.get_Resize(numberOfRows, numberOfColumns);
                 cellValues = (object[,])excel_cells.Value2;
             }

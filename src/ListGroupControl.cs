@@ -192,7 +192,7 @@ namespace PropertiesManager
                         int indRange = this.rangeTextBox.Text.IndexOf("(") + 1;
                         this.rangeTextBox.Text = this.rangeTextBox.Text.Substring(0, indRange) + this.rangeTextBox.Text.Substring(indRange).Replace("-", ":");
 
-                        string rangeCommand = this.rangeTextBox.Text.ToString();
+                        string rangeCommand = this.rangeTextBox.Text;
                         string tempSheetName = string.Empty;
                         // While reading saved data, the box is rebuilt from the stored sheet index
                         // and range instead of parsing the typed text, e.g. sheet 2 named "Sheet2"

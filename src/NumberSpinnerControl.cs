@@ -32,7 +32,7 @@ namespace PropertiesManager
             this.numberTextBox.IsEnabled = true;
             // The key handler added next reads and writes defaultValueBox, not this box, so typing
             // here edits the properties grid value.
-            this.numberTextBox.Text = defaultValue.ToString();
+            this.numberTextBox.Text = defaultValue;
 
             //Allow for text input and format check
             this.numberTextBox.AddHandler(UIElement.PreviewKeyDownEvent, new System.Windows.Input.KeyEventHandler(this.updateDefault));
@@ -210,8 +210,8 @@ namespace PropertiesManager
                 // At long.MaxValue the value is left unchanged after the message.
                 MessageBox.Show(Application.Current.Windows[0].FindResource("numberTooLargeError").ToString(), Application.Current.Windows[0].FindResource("propertyTabBuilderTitle").ToString());
             }
-            this.numberTextBox.Text = this.defaultValue.ToString();
-            this.defaultValueBox.Text = this.defaultValue.ToString();
+            this.numberTextBox.Text = this.defaultValue;
+            this.defaultValueBox.Text = this.defaultValue;
         }
 
         //Method called when down button is pressed
@@ -231,8 +231,8 @@ namespace PropertiesManager
                 // At long.MinValue the value is left unchanged after the message.
                 MessageBox.Show(Application.Current.Windows[0].FindResource("numberTooSmallError").ToString(), Application.Current.Windows[0].FindResource("propertyTabBuilderTitle").ToString());
             }
-            this.numberTextBox.Text = this.defaultValue.ToString();
-            this.defaultValueBox.Text = this.defaultValue.ToString();
+            this.numberTextBox.Text = this.defaultValue;
+            this.defaultValueBox.Text = this.defaultValue;
         }
 
         //Sets up propertiesGrid for number spinner

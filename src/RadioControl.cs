@@ -297,11 +297,9 @@ namespace PropertiesManager
                 
                 string value = labelsAndValues[key];
                 TextBox valueBox = values[i];
-                // The item is found from the label box, which is paired with the same RadioItem as
-                // the value box at this index.
-                RadioItem itemx = getRadioItemFromLabel(labelBox);
                 valueBox.Text = value;
-                itemx.setItemValue(value);
+                // The label box is paired with the same RadioItem as the value box at this index.
+                item.setItemValue(value);
 
                 // Add in the "defaults" (the first two entries) because they are always there
                 if (i >= 2)
@@ -755,7 +753,7 @@ namespace PropertiesManager
                 Binding textBinding = new Binding("Text");
                 textBinding.Source = item.getItemRadio().Content as TextBlock;
 
-                (name.Content as TextBlock).SetBinding(TextBlock.TextProperty, textBinding);
+                radioText.SetBinding(TextBlock.TextProperty, textBinding);
 
                 // The same binding is set on the mirror button and its list, so both hide with the
                 // radio's own button.

@@ -405,7 +405,7 @@ namespace PropertiesManager
                                             if (textBoxControl.SWProp)
                                             {
                                                 innerModeAttribute.Value = "SWProperty";
-                                                string propVal = (innerControl as TextBoxControl).getDefault();
+                                                string propVal = textBoxControl.getDefault();
                                                 string strippedProp = propVal.Substring(1, propVal.Length - 2);
                                                 defaultValueAttribute.Value = GlobalData.getLangIndependentString(strippedProp);
                                                 controlElement.SetAttributeNode(defaultValueAttribute);
@@ -426,7 +426,7 @@ namespace PropertiesManager
                                                         innerModeAttribute.Value = "Yes/No";
                                                         break;
                                                 }
-                                                defaultValueAttribute.Value = (innerControl as TextBoxControl).getDefault();
+                                                defaultValueAttribute.Value = textBoxControl.getDefault();
                                                 controlElement.SetAttributeNode(defaultValueAttribute);
                                             }
                                             controlElement.SetAttributeNode(innerModeAttribute);

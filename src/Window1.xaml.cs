@@ -297,9 +297,8 @@ namespace PropertiesManager {
                 dict.Source = new Uri("pack://application:,,/lang/" + _resource_lang + "/PMDictionary.xaml");
                 this.Resources.MergedDictionaries.Add(dict);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.Message.ToString();
                 return false;
             }
 
@@ -482,7 +481,7 @@ namespace PropertiesManager {
                 resetGhost();
                 Panel p = e.Source as Panel;
                 if (p != null && ((p == this.propertyPreview) || (p.GetType() == typeof(Expander)))) {
-                    string s = ((string)e.Data.GetData(DataFormats.Serializable));
+                    string s = (string)e.Data.GetData(DataFormats.Serializable);
                     UIElement element = XamlReader.Load(XmlReader.Create(new StringReader(s))) as UIElement;
                     
                     this.dropControl(element as FrameworkElement, p, e.GetPosition(p));
@@ -1264,8 +1263,7 @@ namespace PropertiesManager {
                             pmControl.setContainerControl(movedToGroup as GroupBoxControl);
                             (movedToGroup as GroupBoxControl).insertChild(pmControl, movedToPanel.Children.IndexOf(elementGrid));
                         }
-                    } catch (Exception er) {
-                        er.Message.ToString();
+                    } catch (Exception) {
                         return;
                     }
                 }
@@ -1527,7 +1525,7 @@ namespace PropertiesManager {
                         int appVersion = Convert.ToInt32(version.InnerText);
                         // A template whose version number is above 34 only triggers a warning.
                         // Loading continues.
-                        if (appVersion > 0 && appVersion > 34)
+                        if (appVersion > 34)
                         {
                             MessageBox.Show(Application.Current.Windows[0].FindResource("newertemplateVersion").ToString(), Application.Current.Windows[0].FindResource("propertyTabBuilderTitle").ToString());
                         }
@@ -1535,7 +1533,7 @@ namespace PropertiesManager {
                 }
 
                 if (msgbox.Count > 0 && msgbox[0].ChildNodes.Count > 0) {
-                    pane.setDefault(msgbox[0].FirstChild.Value.ToString());
+                    pane.setDefault(msgbox[0].FirstChild.Value);
                 }
                 foreach (XmlNode cpNode in cpSheet) {
                     foreach (XmlNode node in cpNode.ChildNodes) {
@@ -1593,7 +1591,7 @@ namespace PropertiesManager {
                     panel.Style = this.FindResource("InnerPanelStyle") as Style;
                     expander.Content = panel;
                     expander.Header = nodeAttributes["Label"].Value;
-                    control = generateControl(expander, node.Name.Equals("ListGroup") ? true : false) as GroupBoxControl;
+                    control = generateControl(expander, node.Name.Equals("ListGroup"));
                     
                     if(nodeAttributes["DefaultState"].Value.Equals("Collapsed"))
                     {
@@ -1672,7 +1670,7 @@ namespace PropertiesManager {
                                                     child.recreateThisControlPanelData(true , false);
                                                     
                                                     prevChild = child;
-                                                    XmlElement childData = (childNode["Data"] as XmlElement);
+                                                    XmlElement childData = childNode["Data"];
                                                     
                                                     if(childData.Attributes["Column"] != null)
                                                     {
@@ -1713,7 +1711,7 @@ namespace PropertiesManager {
                             string mode = string.Empty;
                             if (nodeAttributes["Mode"] != null)
                             {
-                                mode = nodeAttributes["Mode"].Value.ToString();
+                                mode = nodeAttributes["Mode"].Value;
                             }
                             switch (mode)
                             {
@@ -1800,7 +1798,7 @@ namespace PropertiesManager {
 
                                     // Check if there are valid parents exist or not, then add them first and then 
                                     // process other thing of Subdata inside subData node
-                                    XmlNodeList parentControlList = (data as XmlElement).GetElementsByTagName("ParentControl");
+                                    XmlNodeList parentControlList = data.GetElementsByTagName("ParentControl");
                                     // Parent lists are connected before the data source is read,
                                     // because the source type chosen below depends on whether a
                                     // valid parent exists.
@@ -1907,7 +1905,7 @@ namespace PropertiesManager {
                                             break;
                                     }
                                     
-                                    XmlNodeList subDataList = (data as XmlElement).GetElementsByTagName("SubData");
+                                    XmlNodeList subDataList = data.GetElementsByTagName("SubData");
                                     foreach (XmlNode subData in subDataList)
                                     {
                                         // Get Parent Values and convert them to parentText 
