@@ -509,11 +509,11 @@ namespace PropertiesManager
                 currentSelectingBox = sender as ListBox;
 
                 //Setup the glow on the box to show it was selected. 
-                OuterGlowBitmapEffect temp = new OuterGlowBitmapEffect();
-                temp.GlowSize = 5;
-                temp.GlowColor = System.Windows.Media.Colors.Yellow;
-                temp.Opacity = .4;
-                currentSelectingBox.BitmapEffect = temp;
+                OuterGlowBitmapEffect glow = new OuterGlowBitmapEffect();
+                glow.GlowSize = 5;
+                glow.GlowColor = System.Windows.Media.Colors.Yellow;
+                glow.Opacity = .4;
+                currentSelectingBox.BitmapEffect = glow;
                 currentSelectingBox.BorderBrush = System.Windows.Media.Brushes.Yellow;
                 setVisibilitySelecting(true);
             }

@@ -183,7 +183,7 @@ namespace PropertiesManager
         /// </summary>
         public void setSourceType(int newTypeIndex)
         {
-            int oldTypeIndex = newTypeIndex;
+            int panelTypeIndex = newTypeIndex;
 
             // While a valid parent exists, recreateThisControlPanelData removes the text-file
             // entry from typeBox. The Excel entry then sits at the text-file index, so that index
@@ -192,14 +192,14 @@ namespace PropertiesManager
             {
                 if (newTypeIndex == (int)Window1.defaultComboBoxValue.TEXTFILE)
                 {
-                    oldTypeIndex = (int)Window1.defaultComboBoxValue.EXCEL;
+                    panelTypeIndex = (int)Window1.defaultComboBoxValue.EXCEL;
                 }
             }
 
             typeIndex = newTypeIndex;
             typeBox.SelectedIndex = newTypeIndex;
 
-            switch (oldTypeIndex)
+            switch (panelTypeIndex)
             {
                 case ((int)Window1.defaultComboBoxValue.LIST):
                     filePathPanel.Visibility = Visibility.Hidden;
@@ -637,7 +637,7 @@ namespace PropertiesManager
         private string getCellValue(Excel.Worksheet excel_worksheet, string cellNumber)
         {
             string retVal = string.Empty;
-            string originalOrg = cellNumber;
+            string originalCellNumber = cellNumber;
 
             if (null != excel_worksheet)
             {
@@ -670,7 +670,7 @@ namespace PropertiesManager
 
             // The result is cached even when it is empty or the worksheet was null, so a blank
             // cell isn't read again.
-            Window1.cacheExcelValue(externalPath, m_SheetIndex, originalOrg, retVal);
+            Window1.cacheExcelValue(externalPath, m_SheetIndex, originalCellNumber, retVal);
 
             return retVal;
         }
@@ -888,9 +888,9 @@ namespace PropertiesManager
                                             for (int curCol = startColNum; curCol <= endColNum; curCol++)
                                             {
                                                 string curColName = GetExcelColumnName(curCol);
-                                                string consolDetail = curColName + curRow.ToString();
+                                                string cellNumber = curColName + curRow.ToString();
                                                 //Excel read individually
-                                                string val = getCellValue(excel_worksheet, consolDetail);
+                                                string val = getCellValue(excel_worksheet, cellNumber);
                                                 // Cached values from the bulk read are untrimmed.
                                                 val = val.Trim();
                                                 if (val != string.Empty)
@@ -1257,10 +1257,10 @@ namespace PropertiesManager
                     foreach (ListControl parentCtrl in parentCtrlsList)
                     {
                         string parentColName = parentCtrl.getColumnName();
-                        string consolDetail = parentColName + curRow.ToString();
+                        string cellNumber = parentColName + curRow.ToString();
 
                         //Excel read individually
-                        string val = getCellValue(excel_worksheet, consolDetail);
+                        string val = getCellValue(excel_worksheet, cellNumber);
                         val = val.Trim();
 
                         if (matchingString == string.Empty)
@@ -1285,8 +1285,8 @@ namespace PropertiesManager
                     if (null != matchingParentItemData)
                     {
                         string curColName = getColumnName();
-                        string consolDetail = curColName + curRow.ToString();
-                        string val = getCellValue(excel_worksheet, consolDetail);
+                        string cellNumber = curColName + curRow.ToString();
+                        string val = getCellValue(excel_worksheet, cellNumber);
                         val = val.Trim();
                         if (val != string.Empty)
                         {
@@ -1382,7 +1382,7 @@ namespace PropertiesManager
                 for (int j = 1; j <= numberOfColumns; j++)
                 {
                     string curColName = GetExcelColumnName(curCol);
-                    string consolDetail = curColName + curRow.ToString();
+                    string cellNumber = curColName + curRow.ToString();
 
                     object val = cellValues[i, j];
                     string valStr = string.Empty;
@@ -1392,7 +1392,7 @@ namespace PropertiesManager
                     }
                     // Cached as the untrimmed ToString, and an empty cell is cached as an empty
                     // string. Readers of the cache trim again for this reason.
-                    Window1.cacheExcelValue(externalPath, m_SheetIndex, consolDetail, valStr);
+                    Window1.cacheExcelValue(externalPath, m_SheetIndex, cellNumber, valStr);
                     ++curCol;
                 }
                 ++curRow;
@@ -1427,10 +1427,10 @@ namespace PropertiesManager
                     for (int curRow = startRowNum; curRow <= endRowNum; curRow++)
                     {
                         string curColName = getColumnName();
-                        string consolDetail = curColName + curRow.ToString();
+                        string cellNumber = curColName + curRow.ToString();
                         
                         //Excel read individually
-                        string val = getCellValue(excel_worksheet, consolDetail);
+                        string val = getCellValue(excel_worksheet, cellNumber);
                         val = val.Trim();
 
                         if (!string.IsNullOrEmpty(val) && null != comboToFill)
@@ -2040,13 +2040,13 @@ namespace PropertiesManager
         /// Adds an empty box directly below the given one, unless that column already has an empty
         /// box further down. A row is added only when the box sits in the last row.
         /// </summary>
-        private void addNewTextBoxToGrid(TextBox texboxModififed)
+        private void addNewTextBoxToGrid(TextBox modifiedTextBox)
         {
-            if (null != texboxModififed)
+            if (null != modifiedTextBox)
             {
                 if (null != parentAndCurrentValuesGrid)
                 {
-                    UIElement container = texboxModififed.Parent as UIElement;
+                    UIElement container = modifiedTextBox.Parent as UIElement;
                     if (null != container)
                     {
                         int rowOfTextBox = Grid.GetRow(container);

@@ -101,11 +101,11 @@ namespace PropertiesManager
 
                 // The names of the digit keys are scanned for a digit, so D5 and NumPad5 both give
                 // '5'; other keys, such as "Back" or "F5", are only marked handled.
-                string kv = e.Key.ToString();
+                string keyName = e.Key.ToString();
                 int j = 0;
-                for (; j < kv.Length; j++)
+                for (; j < keyName.Length; j++)
                 {
-                    char key = kv[j];
+                    char key = keyName[j];
 
                     //Only allow numbers
                     if (!Char.IsNumber(key) || !((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)))

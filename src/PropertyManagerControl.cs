@@ -1245,14 +1245,14 @@ namespace PropertiesManager
             else
             {
                 // Add order check here otherwise - ListGroupControl will take it's parent in wrong order.
-                int partnersCount = parentCtrlsList.Count;
-                if (partnersCount > 0)
+                int parentCount = parentCtrlsList.Count;
+                if (parentCount > 0)
                 {
                     // Parents must follow container order. Each later parent is compared with the
                     // position of the parent before it. With A at index 1 and B at index 3, the
                     // parent list [B, A] is rejected. Entries with a negative index are skipped.
                     int preOrderIdx = -1;
-                    for (int i = 0; i < partnersCount; i++)
+                    for (int i = 0; i < parentCount; i++)
                     {
                         PropertyManagerControl ctrl = parentCtrlsList[i];
                         int newIndex = containerCtrl.getIndexOfChild(ctrl);

@@ -608,7 +608,7 @@ namespace PropertiesManager
 
         public override void dependant_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            PropertyManagerControl something = sender as PropertyManagerControl;
+            PropertyManagerControl dependant = sender as PropertyManagerControl;
             switch (e.PropertyName)
             {
                 case "Name":
@@ -620,12 +620,12 @@ namespace PropertiesManager
                 case "Deleted":
                     foreach (KeyValuePair<RadioItem, List<PropertyManagerControl>> pair in radioVisibleElements)
                     {
-                        if(pair.Value.Contains(something))
+                        if(pair.Value.Contains(dependant))
                         {
-                            pair.Value.Remove(something);
+                            pair.Value.Remove(dependant);
                             // A deleted control is removed from every radio's dependants, not just
                             // the current radio.
-                            radioVisibleList[pair.Key].Items.Remove(something.getLabel() + " (" + something.getName() + ")");
+                            radioVisibleList[pair.Key].Items.Remove(dependant.getLabel() + " (" + dependant.getName() + ")");
                         }
                     }
                     break;          
@@ -742,13 +742,13 @@ namespace PropertiesManager
             {
                 RadioItem item = pair.Value;
 
-                RadioButton name = new RadioButton();
+                RadioButton mirrorButton = new RadioButton();
                 
                 TextBlock radioText = new TextBlock();
                 radioText.TextWrapping = TextWrapping.Wrap;
-                name.Content = radioText;
+                mirrorButton.Content = radioText;
 
-                name.IsChecked = true;
+                mirrorButton.IsChecked = true;
 
                 Binding textBinding = new Binding("Text");
                 textBinding.Source = item.getItemRadio().Content as TextBlock;
@@ -760,10 +760,10 @@ namespace PropertiesManager
                 Binding visBinding = new Binding("Visibility");
                 visBinding.Source = item.getItemRadio();
 
-                name.SetBinding(RadioButton.VisibilityProperty, visBinding);
-                name.Margin = new Thickness(10, 5, 0, 0);
+                mirrorButton.SetBinding(RadioButton.VisibilityProperty, visBinding);
+                mirrorButton.Margin = new Thickness(10, 5, 0, 0);
 
-                name.Style = defaultRadioButtonStyle;
+                mirrorButton.Style = defaultRadioButtonStyle;
 
                 radioVisibleList.Add(item, new ListBox());
                 radioVisibleElements.Add(item, new List<PropertyManagerControl>());
@@ -779,7 +779,7 @@ namespace PropertiesManager
                 radioVisibleList[item].Style = defaultListBoxStyle;
                 radioVisibleList[item].ItemContainerStyle = defaultListBoxItemStyle;
 
-                visibilityGrid.Children.Add(name);
+                visibilityGrid.Children.Add(mirrorButton);
                 visibilityGrid.Children.Add(radioVisibleList[item]);
             }
 
