@@ -1,4 +1,3 @@
-using PropertiesManager;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
